@@ -154,8 +154,8 @@ namespace GeneXus.Programs {
          // The work runs on a thread-pool thread with its own instance. The ref arguments are
          // copied back at once with their input values, before the scan has started.
          System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(executePrivateCatch),(object)(objagentodoscfe));
-         aP0_EmpresaRUC=this.AV10EmpresaRUC;
-         aP1_ESPERA=this.AV12ESPERA;
+         aP0_EmpresaRUC=objagentodoscfe.AV10EmpresaRUC;
+         aP1_ESPERA=objagentodoscfe.AV12ESPERA;
       }
 
       private void executePrivateCatch( object stateInfo )

@@ -62,7 +62,7 @@ namespace GeneXus.Programs {
 			objverificasiestaenejecucion.context.SetSubmitInitialConfig(context);
 			objverificasiestaenejecucion.initialize();
 			System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( executePrivateCatch ),objverificasiestaenejecucion);
-			aP0_NombrePgm=this.AV9NombrePgm;
+			aP0_NombrePgm=objverificasiestaenejecucion.AV9NombrePgm;
 			aP1_corriendo=this.AV8corriendo;
 		}
 
