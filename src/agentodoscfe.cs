@@ -44,7 +44,7 @@ namespace GeneXus.Programs {
             }
             else
             {
-               aP0_EmpresaRUC=(long)(0);
+               aP0_EmpresaRUC=0;
             }
             int aP1_ESPERA;
             if ( args.Length > 1 )
@@ -53,7 +53,7 @@ namespace GeneXus.Programs {
             }
             else
             {
-               aP1_ESPERA=(int)(0);
+               aP1_ESPERA=0;
             }
             new agentodoscfe().execute(ref aP0_EmpresaRUC, ref aP1_ESPERA);
             return 0;
@@ -76,7 +76,7 @@ namespace GeneXus.Programs {
          }
          else
          {
-            aP0_EmpresaRUC=(long)(0);
+            aP0_EmpresaRUC=0;
          }
          int aP1_ESPERA;
          if ( args.Length > 1 )
@@ -85,7 +85,7 @@ namespace GeneXus.Programs {
          }
          else
          {
-            aP1_ESPERA=(int)(0);
+            aP1_ESPERA=0;
          }
          execute(ref aP0_EmpresaRUC, ref aP1_ESPERA);
       }
@@ -153,7 +153,7 @@ namespace GeneXus.Programs {
          objagentodoscfe.initialize();
          // The work runs on a thread-pool thread with its own instance. The ref arguments are
          // copied back at once with their input values, before the scan has started.
-         System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(executePrivateCatch),(object)(objagentodoscfe));
+         System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(executePrivateCatch),objagentodoscfe);
          aP0_EmpresaRUC=objagentodoscfe.AV10EmpresaRUC;
          aP1_ESPERA=objagentodoscfe.AV12ESPERA;
       }
@@ -204,7 +204,7 @@ namespace GeneXus.Programs {
          {
             AV9EmpresaId = 1;
          }
-         System.Console.WriteLine( StringUtil.Str( (decimal)(AV9EmpresaId), 18, 0));
+         System.Console.WriteLine( StringUtil.Str( AV9EmpresaId, 18, 0));
          AV8i = 1;
          // AV8i is set to 1 and never changed inside the loop, so passes repeat until the process
          // is stopped or an exception escapes. The cleanup call after the loop is reached only if
