@@ -173,10 +173,8 @@ namespace GeneXus.Programs {
 
       void executePrivate( )
       {
-         GXt_int1 = (short)(AV11estacorriendo);
          GXt_char2 = "agentodoscfe";
-         new verificasiestaenejecucion(context ).execute( ref  GXt_char2, out  GXt_int1) ;
-         AV11estacorriendo = (short)(GXt_int1);
+         new verificasiestaenejecucion(context ).execute( ref  GXt_char2, out  AV11estacorriendo) ;
          // Only a count above 1 stops the run. A count of 0 or 1 lets this copy continue.
          if ( AV11estacorriendo > 1 )
          {
@@ -327,7 +325,6 @@ namespace GeneXus.Programs {
       }
 
       private short AV11estacorriendo ;
-      private short GXt_int1 ;
       private short AV16GXLvl9 ;
       private short AV8i ;
       private short A310FEFacturaEsExterna ;
