@@ -81,15 +81,15 @@ namespace GeneXus.Programs {
 
 		void executePrivate( )
 		{
-			var jobs = Process.GetProcesses();
+			var processes = Process.GetProcesses();
 			// Starts from zero, so zero means no process of that name was found.
 			AV8corriendo = 0;
-			foreach (var job in jobs)
+			foreach (var process in processes)
 			{
 				// ProcessName carries no path or ".exe" extension, and the match is exact and
 				// case-sensitive, so AV9NombrePgm must be given the same way. A matching caller
 				// counts itself.
-				if (job.ProcessName==AV9NombrePgm) AV8corriendo = (short)(AV8corriendo+1);
+				if (process.ProcessName==AV9NombrePgm) AV8corriendo = (short)(AV8corriendo+1);
 			}
 			cleanup();
 		}
